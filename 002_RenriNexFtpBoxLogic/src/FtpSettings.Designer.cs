@@ -1,0 +1,16 @@
+namespace RenriNex.FtpBox.Logic
+{
+    partial class FtpSettings
+    {
+        private System.ComponentModel.IContainer components;
+
+        #region Component Designer generated code
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+        }
+
+        #endregion
+    }
+}
