@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using RenriNex.FtpBox.Jobs;
@@ -133,13 +134,16 @@ namespace RenriNex.FtpBox.Tests {
             string folder = FtpServerFixture.NewFolder();
             Select("big.bin", "small.bin");
             List<JobItem> jobs = null;
-            EventHandler<Ftp.ProgressEventArgs> abortRunning = (sender, e) => jobs[0].Abort();
+            ManualResetEventSlim queued = new ManualResetEventSlim();
+            // Aborts the running job from its first progress event, once the test holds the jobs.
+            EventHandler<Ftp.ProgressEventArgs> abortRunning = (sender, e) => { queued.Wait(); jobs[0].Abort(); };
             app.Ftp.Progress += abortRunning;
             try {
                 fixture.Run(() => {
                     app.Commands.Download(folder);
                     jobs = app.Queue.ToList();
                     jobs[1].Abort();
+                    queued.Set();
                 });
             } finally {
                 app.Ftp.Progress -= abortRunning;
