@@ -78,7 +78,8 @@ namespace RenriNex.FtpBox.Objects {
         }
 
         // Copies chunk by chunk and raises Progress after each one. Returns false when a handler
-        // cancelled; the request is then aborted.
+        // cancelled; the request is then aborted. Otherwise the target is closed, which ends an
+        // upload's data before its response is read.
         bool Copy(FtpWebRequest request, FtpFile file, Stream source, Stream target, long size) {
             byte[] buffer = new byte[ChunkSize];
             long done = 0;
