@@ -44,7 +44,7 @@ namespace RenriNex.FtpBox.Logic
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // DoWork hands failures back as the Result instead of throwing. On failure the error
-            // is logged and the list is emptied.
+            // is logged and the list is emptied. Either way a request made during the run is replayed.
             if (e.Result is Exception)
             {
                 app.Error += DateTime.Now.ToString() + ": " + Resources.Refresher_Error + "\n";
@@ -59,12 +59,12 @@ namespace RenriNex.FtpBox.Logic
                 // only set refreshPending again.
                 worker = null;
                 app.Commands.RefreshAllowed = true;
+            }
 
-                if (refreshPending)
-                {
-                    refreshPending = false;
-                    app.Commands.RefreshFtpFileList();
-                }
+            if (refreshPending)
+            {
+                refreshPending = false;
+                app.Commands.RefreshFtpFileList();
             }
         }
 
