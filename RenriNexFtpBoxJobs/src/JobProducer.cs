@@ -36,13 +36,13 @@ namespace RenriNex.FtpBox.Jobs {
             ftpFile.LastModified = System.IO.File.GetLastWriteTime(e.Source);
             ftpFile.Size = new FileInfo(e.Source).Length;
 
-            JobItem it = new JobItem();
-            it.JobType = JobType.Upload;
-            it.FtpFile = ftpFile;
-            it.LocalFile = e.Source;
-            it.Progress = 0;
+            JobItem job = new JobItem();
+            job.JobType = JobType.Upload;
+            job.FtpFile = ftpFile;
+            job.LocalFile = e.Source;
+            job.Progress = 0;
 
-            app.Queue.EnqueueJob(it);
+            app.Queue.EnqueueJob(job);
         }
 
         void Commands_DoDownload(object sender, DoDownloadCommandEventArgs e) {
