@@ -64,7 +64,7 @@ namespace RenriNex.FtpBox.Logic
             if (!File.Exists(path))
                 return;
 
-            using (TextReader sw = new StreamReader(path))
+            using (TextReader sr = new StreamReader(path))
             {
                 XmlReaderSettings settings = new XmlReaderSettings();
                 // Reject DTDs and leave no resolver, so the file cannot pull in external entities
@@ -72,7 +72,7 @@ namespace RenriNex.FtpBox.Logic
                 settings.DtdProcessing = DtdProcessing.Prohibit;
                 settings.XmlResolver = null;
 
-                using (XmlReader reader = XmlReader.Create(sw, settings))
+                using (XmlReader reader = XmlReader.Create(sr, settings))
                 {
                     XmlSerializer s = new XmlSerializer(typeof(FtpSettingsData));
                     data = s.Deserialize(reader) as FtpSettingsData;
